@@ -1,6 +1,7 @@
 namespace IVR.Tests
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using SqlServer;
@@ -16,11 +17,27 @@ namespace IVR.Tests
         readonly TransactionFunction transaction = new TransactionFunction { connection = "Server=127.0.0.1," + Port + ";User Id=sa;Password=stand-in;Encrypt=false" };
 
         /// <summary>
+        /// The rows that a query about the request returns
+        /// </summary>
+        static List<string[]> Rows(string sql, string request)
+        {
+            return Server.Database.Run(sql, TSql.Variables(("@request", request)))[0].Rows;
+        }
+
+        /// <summary>
         /// The request's IVRIncomingMessage row: MessageType, RxNumber, and the OutgoingMessage stored against it
         /// </summary>
         static string[] Stored(string request)
         {
-            return Server.Database.Run("select i.MessageType, i.RxNumber, o.OutgoingMessage from IVRIncomingMessage i join IVROutgoingMessage o on o.IncomingID = i.RecordID where i.IncomingMessage = @request", TSql.Variables(("@request", request)))[0].Rows.Single();
+            return Rows("select i.MessageType, i.RxNumber, o.OutgoingMessage from IVRIncomingMessage i join IVROutgoingMessage o on o.IncomingID = i.RecordID where i.IncomingMessage = @request", request).Single();
+        }
+
+        /// <summary>
+        /// The Rx_RefillResponse rows of the request: the fill that each refers to
+        /// </summary>
+        static List<string[]> Refills(string request)
+        {
+            return Rows("select r.RefRxID from Rx_RefillResponse r join IVRIncomingMessage i on i.RecordID = r.REFID where i.IncomingMessage = @request", request);
         }
 
         [Fact]
@@ -48,11 +65,11 @@ namespace IVR.Tests
             string request = "R0400FT0000000003011000002   00101123460   202612151430PC5550300001" + "CALL WHEN READY".PadRight(40) + "Y00101";
             Assert.Equal("R0400FR0000000003011000002   101  A" + "Successfully".PadRight(20), transaction.GetRequest(request));
             Assert.Equal("FT", Stored(request)[0]);
-            Assert.Equal("2", Server.Database.Run("select r.RefRxID from Rx_RefillResponse r join IVRIncomingMessage i on i.RecordID = r.REFID where i.IncomingMessage = @request", TSql.Variables(("@request", request)))[0].Rows.Single()[0]);
+            Assert.Equal("2", Refills(request).Single()[0]);
 
             request = "R0400FT0000000004019999999   00101123460   202612151430PC5550300001" + "".PadRight(40) + "Y00101";
             Assert.Equal("R0400FR0000000004019999999   101  R" + "Not Found".PadRight(20), transaction.GetRequest(request));
-            Assert.Empty(Server.Database.Run("select r.RefRxID from Rx_RefillResponse r join IVRIncomingMessage i on i.RecordID = r.REFID where i.IncomingMessage = @request", TSql.Variables(("@request", request)))[0].Rows);
+            Assert.Empty(Refills(request));
         }
 
         [Fact]
