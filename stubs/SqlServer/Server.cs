@@ -86,7 +86,7 @@ namespace SqlServer
                         else if (header[0] == 0x01)
                         {
                             byte[] batch = message.ToArray();
-                            Answer(writer, Encoding.Unicode.GetString(batch, BitConverter.ToInt32(batch, 0), batch.Length - BitConverter.ToInt32(batch, 0)));
+                            Answer(writer, Encoding.Unicode.GetString(batch[BitConverter.ToInt32(batch, 0)..]));
                         }
                         Send(stream, reply.ToArray());
                     }

@@ -28,7 +28,7 @@ namespace SqlServer
             sqlite.Open();
             sqlite.CreateFunction("getdate", () => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
             sqlite.CreateFunction("isnumeric", (object value) => double.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _) ? 1 : 0);
-            sqlite.CreateFunction("ident_current", (string table) => Scalar(new List<string> { "(", "select", "seq", "from", "sqlite_sequence", "where", "name", "=", "@table", ")" }, Variables(("@table", table))));
+            sqlite.CreateFunction("ident_current", (string table) => Scalar(Tokens("(select seq from sqlite_sequence where name = @table)"), Variables(("@table", table))));
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace SqlServer
         /// <returns></returns>
         public List<(string[] Columns, List<string[]> Rows)> Run(string batch, Dictionary<string, object> variables = null)
         {
-            List<string> tokens = Token.Matches(batch).Select(match => match.Groups[1].Value).ToList();
+            List<string> tokens = Tokens(batch);
             List<(string[], List<string[]>)> results = new List<(string[], List<string[]>)>();
             variables ??= Variables();
             lock (sqlite)
@@ -55,6 +55,14 @@ namespace SqlServer
         public static Dictionary<string, object> Variables(params (string Name, object Value)[] values)
         {
             return values.ToDictionary(value => value.Name, value => value.Value, StringComparer.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Splits T-SQL into tokens, comments left out
+        /// </summary>
+        static List<string> Tokens(string text)
+        {
+            return Token.Matches(text).Select(match => match.Groups[1].Value).ToList();
         }
 
         static string Word(List<string> tokens, int i)
@@ -178,13 +186,10 @@ namespace SqlServer
         /// </summary>
         object Scalar(List<string> expression, Dictionary<string, object> variables)
         {
-            List<string> select = new List<string> { "select" };
+            List<string> select = new List<string> { "select", "@value", "=" };
             select.AddRange(expression);
-            List<(string[], List<string[]>)> results = new List<(string[], List<string[]>)>();
             Dictionary<string, object> scope = new Dictionary<string, object>(variables, StringComparer.OrdinalIgnoreCase) { ["@value"] = null };
-            select.Insert(1, "@value");
-            select.Insert(2, "=");
-            Execute(select, scope, results);
+            Execute(select, scope, new List<(string[], List<string[]>)>());
             return scope["@value"];
         }
 
@@ -198,16 +203,17 @@ namespace SqlServer
             List<string> assigned = new List<string>();
             string limit = "";
             int depth = 0;
+            bool select = statement[0].ToLowerInvariant() == "select";
             for (int i = 0; i < statement.Count; i++)
             {
                 string token = statement[i], word = token.ToLowerInvariant();
                 depth += word == "(" ? 1 : word == ")" ? -1 : 0;
-                if (i == 1 && word == "top" && statement[0].ToLowerInvariant() == "select")
+                if (select && i == 1 && word == "top")
                 {
                     limit = " limit " + statement[++i];
                     continue;
                 }
-                if (depth == 0 && token.StartsWith("@") && i + 1 < statement.Count && statement[i + 1] == "=" && statement[0].ToLowerInvariant() == "select" && (i == 1 || (i == 3 && limit != "") || (assigned.Count > 0 && statement[i - 1] == ",")))
+                if (depth == 0 && token.StartsWith("@") && i + 1 < statement.Count && statement[i + 1] == "=" && select && (i == 1 || (i == 3 && limit != "") || (assigned.Count > 0 && statement[i - 1] == ",")))
                 {
                     assigned.Add(token);
                     i++;
