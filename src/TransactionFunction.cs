@@ -26,7 +26,7 @@ namespace IVR
             string Command="";
             try
             {
-                DataTable insertResult = GARLADOR.BLL.DB.GetData("insert into IVRIncomingMessage (CreatedDate,IncomingMessage) values(getdate(), '" + SqlText(ResponseMsg) + "'); select IDENT_CURRENT('IVRIncomingMessage') ID;", connection);
+                DataTable insertResult = GARLADOR.BLL.DB.GetData("insert into IVRIncomingMessage (CreatedDate,IncomingMessage) values(getdate(), '" + SqlText(ResponseMsg) + "'); select SCOPE_IDENTITY() ID;", connection);
 
                 if (insertResult.Rows.Count > 0)
                 {

@@ -28,7 +28,7 @@ namespace SqlServer
             sqlite.Open();
             sqlite.CreateFunction("getdate", () => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
             sqlite.CreateFunction("isnumeric", (object value) => double.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _) ? 1 : 0);
-            sqlite.CreateFunction("ident_current", (string table) => Scalar(Tokens("(select seq from sqlite_sequence where name = @table)"), Variables(("@table", table))));
+            sqlite.CreateFunction("scope_identity", () => SQLitePCL.raw.sqlite3_last_insert_rowid(sqlite.Handle));
         }
 
         /// <summary>
