@@ -67,7 +67,7 @@ namespace IVR
                         //Fill Request
                         FillTrans objFillTrans = (FillTrans)ResponseClassObj;
                         RequestClassCode = "FR";
-                        string PickUpDateForFill = System.Convert.ToString(objFillTrans.PickUpDate) ?? "";
+                        string PickUpDateForFill = System.Convert.ToString(objFillTrans.PickUpDate);
                         Command = "Select recordID,ClassName,TotalSize from IVRTransactionClass where code='" + RequestClassCode + "';  update IVRIncomingMessage set MessageType='" + SqlText(TType) + "',RxNumber=" + objFillTrans.RxNumber + ",StoreID= " + objFillTrans.RecordStoreNo + ",PickupStoreID=" + objFillTrans.PickUpStoreNo + ", PIN=" + objFillTrans.PIN + ",Reserved= '" + SqlText(objFillTrans.Reserved) + "', OrderQty=" + objFillTrans.OrderQty + ",PickupDate='" + PickUpDateForFill + "',PickupTime=" + objFillTrans.PickUpTime + ",DeliveryMethod='" + SqlText(objFillTrans.DeliveryMethod) + "',PaymentMethod='" + SqlText(objFillTrans.PaymentMethod) + "',CallBackPhoneNo=" + objFillTrans.CallBackPhoneNo + ",Comment='" + SqlText(objFillTrans.Comment) + "',AuthorizeAdditionalRefills='" + SqlText(objFillTrans.AuthorizeAdditionalRefills) + "',UniqueID='" + objFillTrans.UniqueOrderID + "',ReadyCallRequestInd='" + SqlText(objFillTrans.ReadyCallRequestInd) + "',ReadyCallVia='" + SqlText(objFillTrans.ReadyCallVia) + "',ReadyCallDestination='" + SqlText(objFillTrans.ReadyCallDestination) + "' ,ReadyCallCellularProvider='" + SqlText(objFillTrans.ReadyCallCellularProvider) + "',RxCallAutoNotfyProfileSetting='" + SqlText(objFillTrans.RxCallAutoNotifyProfileSetting) + "',FaxRequestID='" + SqlText(objFillTrans.FaxRequestID) + "',AuthorizegenericSubst='" + SqlText(objFillTrans.AuthorizegenericSubst) + "',VoiceMailWaiting='" + SqlText(objFillTrans.VoiceMailWaiting) + "',FaxStatus='" + SqlText(objFillTrans.FaxStatus) + "',LanguageIndicator='" + SqlText(objFillTrans.LanguageIndicator) + "' where recordid = " + ID + @";
 if((Select count(0)from rx_process p where rxgroupid=" + objFillTrans.RxNumber + @")=0)
 begin 
@@ -179,7 +179,7 @@ Select '"+ objFillTrans.RxNumber + "';";
                             CurrResult += RResult;
                         }
                         //Get Response Header By class
-                        ResponseMsgHeader = ResponseMsgHeader.Replace("R" + "0400" + TransType ?? "", "R" + "0400" + RequestClassCode ?? "") + CurrResult;
+                        ResponseMsgHeader = ResponseMsgHeader.Replace("R0400" + TransType, "R0400" + RequestClassCode) + CurrResult;
 
                         string sqlStr ="";
                         if (ClassType == "LR") {
