@@ -291,19 +291,16 @@ SqlText(ResponseMsgHeader) +@"');";
         /// <returns></returns>
         public object SetClassProperty(object MyClsObj, string PropertyName, string pValue)
         {
-            System.Reflection.FieldInfo pi;
             System.Reflection.FieldInfo[] objFieldInfo = MyClsObj.GetType().GetFields();
             foreach (System.Reflection.FieldInfo fi in objFieldInfo)
             {
-                string ActualName = "";
-                ActualName = fi.Name.ToString().Trim();
+                string ActualName = fi.Name.Trim();
                 if (PropertyName.ToUpper() == ActualName.ToUpper())
                 {
-                    pi = MyClsObj.GetType().GetField(fi.Name);
-                    if (pi.FieldType.ToString() == "System.Int32") pi.SetValue(MyClsObj, ((pValue.Trim() == "") ? 0 : System.Convert.ToInt32(pValue.Trim().Replace(".", "").Replace("-", "").Replace("/", ""))));
-                    else if (pi.FieldType.ToString() == "System.Int64") pi.SetValue(MyClsObj, ((pValue.Trim() == "") ? 0L : System.Convert.ToInt64(pValue.Trim().Replace(".", "").Replace("-", "").Replace("/", ""))));
-                    else if (pi.FieldType.ToString() == "System.Decimal") pi.SetValue(MyClsObj, ((pValue.Trim() == "") ? 0m : System.Convert.ToDecimal(pValue.Trim())));
-                    else pi.SetValue(MyClsObj, pValue);
+                    if (fi.FieldType.ToString() == "System.Int32") fi.SetValue(MyClsObj, ((pValue.Trim() == "") ? 0 : System.Convert.ToInt32(pValue.Trim().Replace(".", "").Replace("-", "").Replace("/", ""))));
+                    else if (fi.FieldType.ToString() == "System.Int64") fi.SetValue(MyClsObj, ((pValue.Trim() == "") ? 0L : System.Convert.ToInt64(pValue.Trim().Replace(".", "").Replace("-", "").Replace("/", ""))));
+                    else if (fi.FieldType.ToString() == "System.Decimal") fi.SetValue(MyClsObj, ((pValue.Trim() == "") ? 0m : System.Convert.ToDecimal(pValue.Trim())));
+                    else fi.SetValue(MyClsObj, pValue);
                 }
             }
             return MyClsObj;
