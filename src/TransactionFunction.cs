@@ -278,8 +278,7 @@ SqlText(ResponseMsgHeader) +@"');";
         {
             if (ClassName.Trim() == "") return null;
             Type type = Type.GetType("IVR." + ClassName);
-            Object RequestClassActivate = Activator.CreateInstance(type);
-            return RequestClassActivate;
+            return Activator.CreateInstance(type);
         }
         
         /// <summary>
